@@ -16,6 +16,11 @@ namespace CalvoMex.BarcodeInput.Scanner
         private readonly CCoreScanner _cCoreScanner = new CCoreScanner();
         public EventHandler<BarcodeEventArgs> WhenBarcodeScanned { get; set; }
 
+        public CoreScannerComImpl()
+        {
+            _cCoreScanner.BarcodeEvent += CCoreScannerOnBarcodeEvent;
+        }
+
         /// <summary>
         /// Only these three statuses throw. Any other status code, including unknown ones, passes
         /// silently.

@@ -19,6 +19,24 @@ namespace CalvoMex.BarcodeInput.Scanner
         public List<string> UserMessages;
         public bool ApiOpen { get; set; }
 
+        /// <summary>
+        /// Opens the CoreScanner API for barcode events and listens to the Toughbook scanners.
+        /// </summary>
+        public ZebraScannerManager()
+        {
+            UserMessages = new List<string>();
+            _cCoreScannerClass = new CoreScanner.CCoreScannerClass();
+            _cCoreScannerClass.BarcodeEvent += MotorolaBarcodeScanned;
+            ApiOpen = OpenApi(ScannerTypes.All);
+            var inXml = "<inArgs><cmdArgs><arg-int>1</arg-int><arg-int>" + (int)ScannerEvents.Barcode + "</arg-int></cmdArgs></inArgs>";
+            this._cCoreScannerClass.ExecCommand((int)ScannerCommand.RegisterEvents, ref inXml, out _, out _);
+            toughScanners = Panasonic.Toughbook.BCR.BarcodeScanner.GetBarcodeDevices();
+            foreach (var scanner in toughScanners)
+            {
+                scanner.ScannerReadEvent += PanasonicBarcodeScanned;
+                scanner.Enable();
+            }
+        }
 
         /// <summary>
         /// Opens the API object so it can start listening for scanners.
@@ -249,7 +267,7 @@ namespace CalvoMex.BarcodeInput.Scanner
         }
 
         /// <summary>
-        /// Null until assigned from outside, in which case Dispose does nothing.
+        /// The Toughbook scanners found by the constructor. When null, Dispose does nothing.
         /// </summary>
         public Panasonic.Toughbook.BCR.BarcodeScanner[] toughScanners;
     }
