@@ -8,7 +8,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using WELROVO.Enums;
 using WELROVO.Data;
-using WELROVO.Extensions;
 using WELROVO.Models;
 using CalvoMex.WELROVO.Interop;
 using MoreLinq;

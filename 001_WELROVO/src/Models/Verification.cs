@@ -1,6 +1,8 @@
 using WELROVO.Data;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using WELROVO.Enums;
 using System.Windows;
 using System.Xml.Serialization;
 using System.IO;
@@ -122,6 +124,31 @@ namespace WELROVO.Models
                 }
                 writer.WriteEndElement();
             }
+        }
+
+        /// <summary>
+        /// Compares measured samples with the desired values: a sample is matched by its target
+        /// number, and Result is the largest difference of A, B or C. A sample that is not found
+        /// keeps tested values of zero.
+        /// </summary>
+        public AnalyzeCode Verify(IEnumerable<Sample> measured, double tolerance)
+        {
+            if (!VerificationSamples.Any()) return AnalyzeCode.NoVerificationFound;
+            var samples = measured.ToList();
+            foreach (VerificationSample vSample in VerificationSamples)
+            {
+                var sample = samples.FirstOrDefault(s => s.Index == vSample.ReferenceNumber);
+                vSample.WasFound = sample != null;
+                vSample.TestedA = sample?.A ?? 0;
+                vSample.TestedB = sample?.B ?? 0;
+                vSample.TestedC = sample?.C ?? 0;
+                vSample.DifferenceA = vSample.WasFound ? vSample.TestedA - vSample.DesiredA : 0;
+                vSample.DifferenceB = vSample.WasFound ? vSample.TestedB - vSample.DesiredB : 0;
+                vSample.DifferenceC = vSample.WasFound ? vSample.TestedC - vSample.DesiredC : 0;
+            }
+            Result = VerificationSamples.Max(s => new[] { s.DifferenceA, s.DifferenceB, s.DifferenceC }.Max(Math.Abs));
+            if (Result > tolerance) return AnalyzeCode.InvalidVerification;
+            return VerificationSamples.All(s => s.WasFound) ? AnalyzeCode.VerificationSucceeded : AnalyzeCode.MissingVerificationTargets;
         }
 
         public override string ToString()

@@ -145,8 +145,7 @@ namespace WELROVO.Models
         }
 
         /// <summary>
-        /// Reads the session format with Tested values; WriteXml writes "OrderId" but this reads
-        /// "OrderID", so the case differs.
+        /// Reads the session format with Tested values, as WriteXml writes them.
         /// </summary>
         public void ReadSessionXml(System.Xml.XmlReader reader)
         {
@@ -155,7 +154,7 @@ namespace WELROVO.Models
             TestedB = (double)FileStructure.GetAttributeSafe(reader, "TestedB", typeof(double));
             TestedC = (double)FileStructure.GetAttributeSafe(reader, "TestedC", typeof(double));
             ReferenceNumber = (int)FileStructure.GetAttributeSafe(reader, "ReferenceNumber", typeof(int));
-            OrderId = (int)FileStructure.GetAttributeSafe(reader, "OrderID", typeof(int));
+            OrderId = (int)FileStructure.GetAttributeSafe(reader, "OrderId", typeof(int));
         }
 
         /// <summary>
@@ -168,7 +167,7 @@ namespace WELROVO.Models
             DesiredB = (double)FileStructure.GetAttributeSafe(reader, "DesiredB", typeof(double));
             DesiredC = (double)FileStructure.GetAttributeSafe(reader, "DesiredC", typeof(double));
             ReferenceNumber = (int)FileStructure.GetAttributeSafe(reader, "ReferenceNumber", typeof(int));
-            OrderId = (int)FileStructure.GetAttributeSafe(reader, "OrderID", typeof(int));
+            OrderId = (int)FileStructure.GetAttributeSafe(reader, "OrderId", typeof(int));
         }
     }
 }

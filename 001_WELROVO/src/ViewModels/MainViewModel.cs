@@ -1,5 +1,4 @@
 using CalvoMex.MVVM;
-using EZLogger;
 using System.Windows;
 using System;
 using System.Linq;

@@ -14,6 +14,7 @@ using WELROVO.Data;
 using WELROVO.Enums;
 using WELROVO.ViewModels;
 using GalaSoft.MvvmLight;
+using CalvoMex.WELROVO.Interop;
 using AnalyzeCode = WELROVO.Enums.AnalyzeCode;
 using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
@@ -81,6 +82,20 @@ namespace WELROVO.Views.UserControls
             confirmationListview.Visibility = captureVM.TargetsFoundVisibility = captureVM.TargetsSelectedVisibility = importing ? Visibility.Visible : Visibility.Collapsed;
             confirmationListview.IsEnabled = true;
             captureVM.Targets2Foreground = (SolidColorBrush)Application.Current.FindResource("CalvoMexColorBrush");
+        }
+
+        /// <summary>
+        /// Shows an import of the initial cycle: the master image with the reference frames of the
+        /// given targets, every row selected, for Accept to store.
+        /// </summary>
+        public void ImportInitialCycle(MainViewModel mainVM, string masterFile, List<TargetListItem> confirmationImageTargets, List<TargetInfo> referencePoints)
+        {
+            mainVM.CaptureVM.ImportingMode = true;
+            ImportingMode(true);
+            mainVM.CaptureVM.LoadImport(masterFile, confirmationImageTargets, referencePoints);
+            ToggleCaptureState(false);
+            ConfirmationListview_SelectAll();
+            ToggleLoading(false);
         }
 
         public void ToggleCaptureState(bool capturing)

@@ -1,0 +1,10 @@
+namespace WELROVO.Data
+{
+    public enum LogType
+    {
+        Info,
+        Warning,
+        Error,
+        Fatal
+    }
+}
