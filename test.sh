@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 if ! command -v mono >/dev/null 2>&1; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel >/dev/null || exit 1
 fi
-dotnet build CalvoMex.slnx -nologo -v q || exit 1
+dotnet build CalvoMex.slnx -nologo -v q -clp:ErrorsOnly || exit 1
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 passed=0 failed=0 status=0
 for dll in $(find . -path '*/bin/*' -name '*.Tests.dll' -not -path '*/obj/*' | sort); do
