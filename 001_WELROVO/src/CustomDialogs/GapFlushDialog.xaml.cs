@@ -31,8 +31,8 @@ namespace WELROVO.CustomDialogs
         }
 
         /// <summary>
-        /// A gap from a reading to the middle of the target's sticker: the reading's size less
-        /// half the sticker.
+        /// A reading runs to the middle of the target's sticker, whose edge lies at the gap: the
+        /// gap is the reading's size less half the sticker.
         /// </summary>
         public static double CalculateGapFlush(double value, double stickerSize)
         {

@@ -283,7 +283,8 @@ namespace WELROVO.ViewModels
         /// <summary>
         /// Stores the targets of the given rows as the samples of the current cycle, saves the
         /// confirmation image as the cycle's image and the session, and moves on to the next
-        /// location, or to the next cycle when every location has this one.
+        /// location, or to the first location and the next cycle when every location has this
+        /// one.
         /// </summary>
         public Task AcceptMeasurement(List<int> targets)
         {
@@ -295,8 +296,15 @@ namespace WELROVO.ViewModels
 
             var locations = CurrentSession.Locations.Where(l => l.Name != Session.VerifLocName).ToList();
             _cycleCompleted = locations.All(l => l.Cycles.ElementAtOrDefault(CurrentSession.CycleIndex)?.Samples.Any() ?? true);
-            if (!_cycleCompleted && CurrentSession.LocationIndex < CurrentSession.Locations.Count - 1) CurrentSession.LocationIndex++;
-            if (_cycleCompleted && locations.Any(l => l.Cycles.Count > CurrentSession.CycleIndex + 1)) CurrentSession.CycleIndex++;
+            if (_cycleCompleted)
+            {
+                CurrentSession.LocationIndex = 0;
+                if (locations.Any(l => l.Cycles.Count > CurrentSession.CycleIndex + 1)) CurrentSession.CycleIndex++;
+            }
+            else if (CurrentSession.LocationIndex < CurrentSession.Locations.Count - 1)
+            {
+                CurrentSession.LocationIndex++;
+            }
             CurrentSession.SaveSessionData();
             ShowLocation();
 
