@@ -99,6 +99,11 @@ namespace WELROVO.ViewModels
         }
 
         public Cycle CurrentCycle { get => _currentCycle; private set => SetValue(ref _currentCycle, value); }
+
+        /// <summary>
+        /// The reference cycle at the current cycle's location; the verification location has none.
+        /// </summary>
+        private Cycle InitialCycle => CurrentCycle?.Location.Cycles.FirstOrDefault(c => c.IsReference);
         public string CurrentLocationName { get => _currentLocationName; set => SetValue(ref _currentLocationName, value); }
         public int ExposureDisplayValue { get => _exposureDisplayValue; set => SetValue(ref _exposureDisplayValue, value); }
         public bool LedStatusCaptureVM { get => _ledStatusCaptureVM; set => SetValue(ref _ledStatusCaptureVM, value); }
@@ -220,8 +225,7 @@ namespace WELROVO.ViewModels
                 if (IsCalibrating) return TakeCalibrationImage();
                 if (CurrentCycle == null) return AnalyzeCode.NoCycleSelected;
                 if (CurrentCycle.Samples.Any()) return AnalyzeCode.CycleAlreadyTaken;
-                var initial = CurrentCycle.Location.Cycles.FirstOrDefault(c => c.IsReference);
-                if (initial != null && initial != CurrentCycle && !initial.Samples.Any()) return AnalyzeCode.InitialNotTaken;
+                if (!CurrentCycle.IsReference && InitialCycle?.Samples.Any() == false) return AnalyzeCode.InitialNotTaken;
 
                 var result = CapturePair();
                 if (result == AnalyzeCode.Success) result = await MeasurePair();
@@ -255,8 +259,7 @@ namespace WELROVO.ViewModels
                 return AnalyzeCode.TargetProcessingError;
             }
             var targets = measurement.Targets.ToList();
-            var initial = CurrentCycle.IsReference ? null : CurrentCycle.Location.Cycles.FirstOrDefault(c => c.IsReference);
-            var expected = initial?.Samples.Count ?? 0;
+            var expected = CurrentCycle.IsReference ? 0 : InitialCycle?.Samples.Count ?? 0;
             LastMeasurement = measurement;
             MissingTargetNumbers = Enumerable.Range(targets.Count, Math.Max(0, expected - targets.Count)).ToList();
             ConfirmationList = Enumerable.Range(0, targets.Count + MissingTargetNumbers.Count)
