@@ -241,9 +241,9 @@ namespace WELROVO.ViewModels
         }
 
         /// <summary>
-        /// Runs the last frame pair through the measuring engine and fills the confirmation: one
-        /// row per target found, and after them one row per target of the initial cycle that was
-        /// not found.
+        /// Runs the last frame pair through the measuring engine and fills the confirmation list:
+        /// one row per target found, and after them one row per target of the initial cycle that
+        /// was not found. Selecting the rows draws the confirmation image.
         /// </summary>
         private async Task<AnalyzeCode> MeasurePair()
         {
@@ -266,7 +266,6 @@ namespace WELROVO.ViewModels
                 .Select(i => new TargetListItem(i, targets.ElementAtOrDefault(i))).ToList();
             Targets2Value = targets.Count;
             _confirmationSource = MasterImage;
-            UpdateConfirmationMeasurementsList(Enumerable.Range(0, targets.Count).ToList(), targets, 180);
             return targets.Any() ? AnalyzeCode.Success : AnalyzeCode.NoDataFound;
         }
 
@@ -379,14 +378,14 @@ namespace WELROVO.ViewModels
         }
 
         /// <summary>
-        /// Loads the master image, the rows and the reference frames of an import.
+        /// Loads the master image, the rows and the reference frames of an import; selecting the
+        /// rows draws them.
         /// </summary>
         public void LoadImport(string masterFile, List<TargetListItem> targets, List<TargetInfo> references)
         {
             References = references;
             ConfirmationList = targets;
             _confirmationSource = new WriteableBitmap(ImageIO.LoadImage(masterFile));
-            UpdateConfirmationMeasurementsList(Enumerable.Range(0, references.Count).ToList(), references, 0);
         }
 
         #endregion
