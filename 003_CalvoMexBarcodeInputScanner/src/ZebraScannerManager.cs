@@ -132,8 +132,7 @@ namespace CalvoMex.BarcodeInput.Scanner
             var scanners = GetScanners();
             var dslString = "XUA-45001-10";
 
-            // i is used as the scanner id, so ids are assumed to run from 0 upward. The API is
-            // reopened on every pass.
+            // The API is reopened on every pass.
             for (int i = 0; i < scanners.Count(); i++)
             {
                 try
@@ -147,7 +146,7 @@ namespace CalvoMex.BarcodeInput.Scanner
                     string outXMLString;
                     int status2;
                     int SNAPI_ID = 2019;
-                    string inXML2 = "<inArgs>" + "<scannerID>" + i.ToString() + "</scannerID>" +
+                    string inXML2 = "<inArgs>" + "<scannerID>" + scanners[i].ScannerId + "</scannerID>" +
                                     "<cmdArgs>" + "<arg-string>" + dslString + "</arg-string>" + "<arg-bool>" + "TRUE" +
                                     "</arg-bool>" + "<arg-bool>" + "TRUE" + "</arg-bool>" + "</cmdArgs>" + "</inArgs>";
                     // Neither status from this loop is checked. The only output is the raw

@@ -50,13 +50,12 @@ namespace CalvoMex.BarcodeInput.Scanner.Tests
         [Fact]
         public void ZebraManagerResetRebootsTheListedScanners()
         {
-            var scanner = new AttachedScanner { ScannerId = 1 };
-            CCoreScannerClass.Attached.Add(scanner);
-            CCoreScannerClass.Attached.Add(new AttachedScanner { ScannerId = 2 });
+            CCoreScannerClass.Attached.Add(new AttachedScanner { ScannerId = 3 });
+            CCoreScannerClass.Attached.Add(new AttachedScanner { ScannerId = 5 });
 
             NewZebraManager().Reset();
 
-            Assert.Equal(1, scanner.Reboots);
+            Assert.Equal(new[] { 1, 1 }, CCoreScannerClass.Attached.Select(s => s.Reboots));
         }
 
         [Fact]
