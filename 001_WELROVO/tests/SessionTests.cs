@@ -50,6 +50,21 @@ namespace WELROVO.Tests
         }
 
         [Fact]
+        public void EverySaveOfANewSessionCopiesItsXmlIntoBackupXml()
+        {
+            var session = NewSession();
+            var backupPath = Path.Combine(session.SessionPath, "BackupXml");
+            var saved = Directory.GetFiles(backupPath).Length;
+
+            session.SaveSessionData();
+
+            Assert.NotEqual(0, saved);
+            Assert.Equal(saved + 1, Directory.GetFiles(backupPath).Length);
+            Assert.Equal(File.ReadAllText(Path.Combine(session.SessionPath, session.Name + ".xml")),
+                File.ReadAllText(Path.Combine(backupPath, "SessionVM_" + session.Name + "_" + (saved + 1) + ".xml")));
+        }
+
+        [Fact]
         public void SavedSessionReadsBackWhole()
         {
             var session = NewSession(needsVerification: true);

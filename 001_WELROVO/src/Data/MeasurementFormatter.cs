@@ -37,6 +37,8 @@ namespace WELROVO.Data
 
                 // retrieve the DrawingContext in order to create new drawing content
                 DrawingContext dc = dv.RenderOpen();
+                // The image and its markings turn together about the image's centre.
+                dc.PushTransform(new RotateTransform(angle, Image.PixelWidth / 2.0, Image.PixelHeight / 2.0));
                 dc.DrawImage(Image,
                     new Rect(0, 0, Image.PixelWidth, Image.PixelHeight));
 
@@ -68,9 +70,7 @@ namespace WELROVO.Data
                         // (0,0).
                         if (_camera == WelrovoCamera.Master)
                         {
-                            // The Master point is built as (Y, X), while the Slave point below
-                            // keeps (X, Y).
-                            cross = new Point(item.Master.Y, item.Master.X);
+                            cross = new Point(item.Master.X, item.Master.Y);
                         }
                         else if (_camera == WelrovoCamera.Slave)
                         {
@@ -83,15 +83,8 @@ namespace WELROVO.Data
                 }
 
                 dc.Close();
-                // This second RenderOpen on the same visual draws the image under the rotation
-                // given by angle.
-                DrawingContext dc1 = dv.RenderOpen();
-                dc1.PushTransform(new RotateTransform(angle));
-                dc1.DrawImage(Image, new Rect(0, 0, Image.PixelWidth, Image.PixelHeight));
-                dc1.Close();
 
-                // The bitmap is created with height as its width and width as its height.
-                RenderTargetBitmap renditionBitmap = new RenderTargetBitmap(Image.PixelHeight, Image.PixelWidth, 96.0, 96.0, PixelFormats.Pbgra32);
+                RenderTargetBitmap renditionBitmap = new RenderTargetBitmap(Image.PixelWidth, Image.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
                 renditionBitmap.Render(dv);
 
                 BitmapSource x = renditionBitmap;

@@ -250,7 +250,7 @@ namespace WELROVO.Models
         public void SaveSessionData()
         {
             string oldName=OldSessionName;
-            if(OldSessionName!=Name&&OldSessionName!=string.Empty)
+            if(OldSessionName!=Name&&!string.IsNullOrEmpty(OldSessionName))
                 oldName=OldSessionName;
             else
                 oldName=Name;
@@ -278,7 +278,7 @@ namespace WELROVO.Models
                     i++;
                     File.Copy(tmpPath, Path.Combine(backupPath, "SessionVM_" + Name + "_" + i + ".xml"), true);
                 }
-                if(OldSessionName!=Name&&OldSessionName!=string.Empty)
+                if(OldSessionName!=Name&&!string.IsNullOrEmpty(OldSessionName))
                     File.Delete(tmpPath);
             }
             catch (Exception ex)

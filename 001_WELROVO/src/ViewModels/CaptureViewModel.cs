@@ -124,8 +124,8 @@ namespace WELROVO.ViewModels
         #region Locations
 
         /// <summary>
-        /// Shows the session's location at LocationIndex with its cycle at CycleIndex; the
-        /// verification location has only its verification cycle.
+        /// Shows the session's location at LocationIndex with its cycle at CycleIndex, and the
+        /// preview of that cycle; the verification location has only its verification cycle.
         /// </summary>
         private void ShowLocation()
         {
@@ -134,6 +134,7 @@ namespace WELROVO.ViewModels
             CurrentCycle = location == null ? null
                 : location.Name == Session.VerifLocName ? location.Cycles.FirstOrDefault()
                 : location.Cycles.ElementAtOrDefault(CurrentSession.CycleIndex);
+            LoadPreviewImage();
         }
 
         public void ScrollEvent(Scroll scroll)
@@ -433,8 +434,8 @@ namespace WELROVO.ViewModels
         #region Calibration
 
         /// <summary>
-        /// Takes a calibration image pair and opens the calibration window on it: Accept keeps
-        /// the pair, Retake drops it, Cancel drops every pair and Finalize makes the calibration.
+        /// Takes a calibration image pair, keeps it and opens the calibration window on it: Retake
+        /// drops the pair, Cancel drops every pair and Finalize makes the calibration.
         /// </summary>
         private AnalyzeCode TakeCalibrationImage()
         {
@@ -442,8 +443,9 @@ namespace WELROVO.ViewModels
             if (result != AnalyzeCode.Success) return result;
             CalibrationResult = AnalyzeCode.Success;
             var pair = _pair;
+            _calibrationPairs.Add(pair);
             var window = new CalibrationProcessWindow(this) { Owner = Application.Current.MainWindow };
-            window.AcceptButton.Click += (s, e) => _calibrationPairs.Add(pair);
+            window.RetakeButton.Click += (s, e) => _calibrationPairs.Remove(pair);
             window.ShowDialog();
             return CalibrationResult;
         }

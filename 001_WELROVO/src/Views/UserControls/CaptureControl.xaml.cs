@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using WELROVO.CustomDialogs;
@@ -94,7 +95,9 @@ namespace WELROVO.Views.UserControls
             ImportingMode(true);
             mainVM.CaptureVM.LoadImport(masterFile, confirmationImageTargets, referencePoints);
             ToggleCaptureState(false);
-            ConfirmationListview_SelectAll();
+            // The list's ItemsSource binding is attached by the dispatcher, so the rows are
+            // selected once it has run.
+            Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(ConfirmationListview_SelectAll));
             ToggleLoading(false);
         }
 
