@@ -319,15 +319,14 @@ namespace WELROVO.Views.UserControls
 
 
         /// <summary>
-        /// The preview image is reloaded after each scroll so the overlay matches the newly
-        /// selected location.
+        /// The view model reloads the preview image after each scroll so the overlay matches the
+        /// newly selected location.
         /// </summary>
         private void locationScrollUpButton_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
                 ((CaptureViewModel)DataContext).ScrollEvent(Scroll.Up);
-                ((CaptureViewModel)DataContext).LoadPreviewImage();
             }
         }
 
@@ -336,7 +335,6 @@ namespace WELROVO.Views.UserControls
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
                 ((CaptureViewModel)DataContext).ScrollEvent(Scroll.Down);
-                ((CaptureViewModel)DataContext).LoadPreviewImage();
             }
         }
         private void IncreaseExposureButton_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
