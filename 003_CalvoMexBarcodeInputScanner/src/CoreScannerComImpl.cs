@@ -134,9 +134,11 @@ namespace CalvoMex.BarcodeInput.Scanner
             {
                 // The mode switch runs before the status check, so it is attempted even when
                 // GetScanners reported a failure.
-                ChangeModeToSnapi();
+                foreach (var scannerId in connectedScannerIdList.Take(scannerCount)) ChangeModeToSnapi(scannerId);
                 // give some time for IBM to snapi change
                 System.Threading.Thread.Sleep(10000);
+                // The switched scanners restart under new ids, so the list is read again.
+                _cCoreScanner.GetScanners(out scannerCount, connectedScannerIdList, out outXml, out status);
 
             }
             ValidateStatus(status.ToStatusEnum());
@@ -158,9 +160,9 @@ namespace CalvoMex.BarcodeInput.Scanner
         }
 
         /// <summary>
-        /// Always targets scannerID 1, whatever scanners are attached. Its status is not checked.
+        /// Switches the given scanner to SNAPI. Its status is not checked.
         /// </summary>
-        public void ChangeModeToSnapi()
+        public void ChangeModeToSnapi(int scannerId)
         {
             string dslString = "XUA-45001-10";
 
@@ -170,7 +172,7 @@ namespace CalvoMex.BarcodeInput.Scanner
 
 
             int SNAPI_ID = 6200;
-            string inXML2 = "<inArgs>" + "<scannerID>" + 1.ToString() + "</scannerID>" +
+            string inXML2 = "<inArgs>" + "<scannerID>" + scannerId.ToString() + "</scannerID>" +
                              "<cmdArgs>" + "<arg-string>" + dslString + "</arg-string>" + "<arg-bool>" + "TRUE" + "</arg-bool>" + "<arg-bool>" + "TRUE" + "</arg-bool>" + "</cmdArgs>" + "</inArgs>";
             _cCoreScanner.ExecCommand(SNAPI_ID, ref inXML2, out outXml, out status);
             

@@ -28,8 +28,7 @@ namespace CalvoMex.BarcodeInput.Scanner
             ModelNumber = scannerInfo.ModelNumber;
             _scannerId = scannerInfo.ScannerId;
             SerialNumber = scannerInfo.SerialNumber;
-            // The handler is attached to the shared instance and is never detached, so this object
-            // stays referenced by it.
+            // The handler is attached to the shared instance until Disconnect detaches it.
             var scanner = Manager.Scanners;
             scanner.WhenBarcodeScanned += WhenBarcodeScanned;
         }
@@ -58,8 +57,9 @@ namespace CalvoMex.BarcodeInput.Scanner
         /// </summary>
         public void Disconnect()
         {
-            // Clears the subscribers only. The handler on the shared instance stays attached.
+            // Clears the subscribers and detaches the handler from the shared instance.
             OnBarCodeReceived = null;
+            Manager.Scanners.WhenBarcodeScanned -= WhenBarcodeScanned;
         }
     }
 }

@@ -69,7 +69,7 @@ namespace CalvoMex.BarcodeInput.Scanner
             // "]C0ABC\r\n" becomes "ABC".
             var barcode = e.TextData.Replace("]C0", "").Replace("\r\n", "");
 
-            FireOnBarcodeScanned(this, new BarcodeScannedEventArgs() { Barcode = barcode, PScanData = barcode });
+            FireOnBarcodeScanned(this, new BarcodeScannedEventArgs() { Barcode = barcode, PScanData = rawbarcode });
 
         }
         /// <summary>

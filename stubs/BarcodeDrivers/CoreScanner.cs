@@ -112,9 +112,11 @@ namespace CoreScanner
                         .Select(k => new XElement("attribute", new XElement("id", k), new XElement("value", scanner.Attributes[k]))));
                     return;
                 case 6200 when scanner != null:
-                    // Switch host mode: the first arg-string names the host variant.
+                    // Switch host mode: the first arg-string names the host variant. The scanner
+                    // restarts in the new mode and the driver lists it under a new id.
                     if (args.Element("arg-string").Value != SnapiHostVariant) break;
                     scanner.HostMode = "SNAPI";
+                    scanner.ScannerId = Attached.Max(s => s.ScannerId) + 1;
                     return;
                 case 2019 when scanner != null:
                     // Reboot the scanner.
