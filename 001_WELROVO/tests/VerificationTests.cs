@@ -27,16 +27,18 @@ namespace WELROVO.Tests
         public void SavedVerificationLoadsBackAsDesiredValues()
         {
             var path = Path.Combine(FileStructure.VerificationsPath, Guid.NewGuid() + ".xml");
-            var saved = new Verification("Plate 7", "Plate 7");
+            var saved = new Verification("Plate 7", "Plate 7") { Result = 0.25 };
             saved.VerificationSamples.Add(new VerificationSample(1.5, -2.25, 0.75, 4) { OrderId = 3 });
             saved.VerificationSamples.Add(new VerificationSample(9, 8, 7, 6) { OrderId = 1 });
             saved.SaveToFile(path);
 
             var loaded = new Verification();
             loaded.LoadFromFile(path);
+            saved.SaveToFile(path);
 
             Assert.Equal("Plate 7", loaded.Name);
             Assert.Equal("Plate 7", loaded.ToString());
+            Assert.Equal(0.25, loaded.Result);
             Assert.Equal(new[] { 1.5, -2.25, 0.75 }, new[] { loaded.VerificationSamples[0].DesiredA, loaded.VerificationSamples[0].DesiredB, loaded.VerificationSamples[0].DesiredC });
             Assert.Equal(new[] { 4, 6 }, loaded.VerificationSamples.Select(s => s.ReferenceNumber));
             Assert.Equal(new[] { 3, 1 }, loaded.VerificationSamples.Select(s => s.OrderId));

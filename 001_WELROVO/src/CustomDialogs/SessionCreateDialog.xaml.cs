@@ -78,9 +78,14 @@ namespace WELROVO.CustomDialogs
             }
             else
             {
+                // A measurement needs a locations and a cycles template; without both the dialog
+                // stays open.
+                if (SessionLocationsComboBox.SelectedIndex < 0 || SessionCyclesComboBox.SelectedIndex < 0)
+                {
+                    DXMessageBox.Show(this, "Choose a locations and a cycles template.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 CurrentSession.Type = SessionType.Measurement;
-                // Throws if no locations or cycles template is selected, because SelectedIndex is
-                // then -1.
                 CurrentSession.LocationNames = _locationsTemplates[SessionLocationsComboBox.SelectedIndex].LocationsNames();
                 CurrentSession.CycleNames = _cycleTemplates[SessionCyclesComboBox.SelectedIndex].TestsNames();
                 if (!(CalibrationComboBox.SelectedIndex < 0))

@@ -36,9 +36,8 @@ namespace WELROVO.Data
 
             data.ForEach(d => {
                 double num = -1;
-                // Text that cannot be parsed leaves num at 0, so it is also shown as "0.00".
-                double.TryParse(d, out num);
-                if (num == 0)
+                // A value of zero is shown as "0.00"; text that cannot be parsed is shown as it is.
+                if (double.TryParse(d, out num) && num == 0)
                 {
                     d = "0.00";
                 }

@@ -215,9 +215,11 @@ namespace WELROVO.Models
 
             // Writes to a fixed Cycle.txt inside the given folder and replaces any earlier file
             // there.
-            TextWriter writer = new StreamWriter(Path.Combine(path, "Cycle.txt"));
-            serializer.Serialize(writer, this);
-            writer.Close();
+            using (TextWriter writer = new StreamWriter(Path.Combine(path, "Cycle.txt")))
+            {
+                serializer.Serialize(writer, this);
+                writer.Close();
+            }
         }
     }
 }

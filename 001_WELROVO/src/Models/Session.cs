@@ -192,7 +192,8 @@ namespace WELROVO.Models
                 writer.WriteEndElement();
             }
 
-            writer.WriteStartElement("FinishedWriting", true.ToString());
+            writer.WriteStartElement("FinishedWriting");
+            writer.WriteString(true.ToString());
             writer.WriteEndElement();
 
         }
@@ -261,9 +262,11 @@ namespace WELROVO.Models
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Session));
-                TextWriter writer = new StreamWriter(path);
-                serializer.Serialize(writer, this);
-                writer.Close();
+                using (TextWriter writer = new StreamWriter(path))
+                {
+                    serializer.Serialize(writer, this);
+                    writer.Close();
+                }
 
                 if (!Directory.Exists(backupPath))
                 {
@@ -309,8 +312,9 @@ namespace WELROVO.Models
             // can still be found after Name is cleaned.
             OldSessionName = FileStructure.GetAttributeSafe(reader, "Name", typeof(string)) as string;
             this.Name = (FileStructure.GetAttributeSafe(reader, "Name", typeof(string)) as string).Trim();
-            // Invalid path characters become '_' because Name is used as a folder and file name.
-            foreach (char c in Path.GetInvalidPathChars())
+            // Characters invalid in a file name become '_' because Name is used as a folder and
+            // file name.
+            foreach (char c in Path.GetInvalidFileNameChars())
             {
                 this.Name = this.Name.Replace(c, '_');
             }
@@ -349,9 +353,9 @@ namespace WELROVO.Models
             // its sample list.
             Verification = new Verification(this.VerificationName, this.VerificationName);
 
-            // Samples are read when NeedsVerification is set, but WriteXml writes the Verification
-            // element only when IsVerified is true.
-            if (this.IsVerified || this.NeedsVerification)
+            // Samples are read when IsVerified is set, as WriteXml writes the Verification element
+            // only then.
+            if (this.IsVerified)
             {
                 // Load the verification samples.
                 reader.ReadToFollowing("Verification");

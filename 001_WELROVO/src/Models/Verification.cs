@@ -70,24 +70,25 @@ namespace WELROVO.Models
         /// </summary>
         public void LoadFromFile(string path)
         {
-            // The reader is not disposed, so the file can stay open until it is collected.
-            XmlReader reader = XmlReader.Create(path);
-            reader.ReadToFollowing("Verification");
-            this.Name = FileStructure.GetAttributeSafe(reader, "Name", typeof(string)) as string;
-            this.Description = FileStructure.GetAttributeSafe(reader, "Description", typeof(string)) as string;
-            this.Result = (double)FileStructure.GetAttributeSafe(reader, "Result", typeof(double));
-            this.DateCreated = (DateTime)FileStructure.GetAttributeSafe(reader, "DateCreated", typeof(DateTime));
-
-            reader.ReadToFollowing("VerificationSamples");
-            // The count attribute is "Count" here, while session files use lowercase "count".
-            int count = (int)FileStructure.GetAttributeSafe(reader, "Count", typeof(int));
-
-            VerificationSamples.Clear();
-            for (int i = 0; i < count; i++)
+            using (XmlReader reader = XmlReader.Create(path))
             {
-                VerificationSample sample = new VerificationSample();
-                sample.ReadXml(reader);
-                VerificationSamples.Add(sample);
+                reader.ReadToFollowing("Verification");
+                this.Name = FileStructure.GetAttributeSafe(reader, "Name", typeof(string)) as string;
+                this.Description = FileStructure.GetAttributeSafe(reader, "Description", typeof(string)) as string;
+                this.Result = (double)FileStructure.GetAttributeSafe(reader, "Result", typeof(double));
+                this.DateCreated = (DateTime)FileStructure.GetAttributeSafe(reader, "DateCreated", typeof(DateTime));
+
+                reader.ReadToFollowing("VerificationSamples");
+                // The count attribute is "Count" here, while session files use lowercase "count".
+                int count = (int)FileStructure.GetAttributeSafe(reader, "Count", typeof(int));
+
+                VerificationSamples.Clear();
+                for (int i = 0; i < count; i++)
+                {
+                    VerificationSample sample = new VerificationSample();
+                    sample.ReadXml(reader);
+                    VerificationSamples.Add(sample);
+                }
             }
         }
 
@@ -103,10 +104,10 @@ namespace WELROVO.Models
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Verification");
 
-                // new Guid() is always the all-zero value, so every file gets the same ID.
-                writer.WriteAttributeString("ID", new Guid().ToString());
+                writer.WriteAttributeString("ID", Guid.NewGuid().ToString());
                 writer.WriteAttributeString("Name", this.Name);
                 writer.WriteAttributeString("Description", this.Description);
+                writer.WriteAttributeString("Result", this.Result.ToString());
                 // The desired values are written as fixed zeros; LoadFromFile does not read them
                 // back.
                 writer.WriteAttributeString("DesiredX", "0");

@@ -624,13 +624,15 @@ namespace WELROVO.Views.UserControls
             {
                 try
                 {
+                    // The text is parsed with the current culture, so a value typed with the wrong
+                    // decimal separator throws and is only logged, before the display fields or
+                    // the sample change.
+                    var gap = Convert.ToDouble(gapFlushWindow.GapTextBox.Text);
+                    var flush = Convert.ToDouble(gapFlushWindow.FlushTextBox.Text);
                     targetListItem.Gap = gapFlushWindow.GapTextBox.Text;
                     targetListItem.Flush = gapFlushWindow.FlushTextBox.Text;
-                    // The text is parsed with the current culture, so a value typed with the wrong
-                    // decimal separator throws and is only logged. The display fields above have
-                    // already been changed by then.
-                    targetListItem.Sample.Gap = Convert.ToDouble(targetListItem.Gap);
-                    targetListItem.Sample.Flush = Convert.ToDouble(targetListItem.Flush);
+                    targetListItem.Sample.Gap = gap;
+                    targetListItem.Sample.Flush = flush;
                     // The label comes from the checked radio button in each group. If none is
                     // checked, FirstOrDefault yields null and the access throws, which the catch
                     // below logs.
