@@ -172,9 +172,9 @@ namespace CalvoMex.BarcodeInput.Scanner
 
 
             int SNAPI_ID = 6200;
-            string inXML2 = "<inArgs>" + "<scannerID>" + scannerId.ToString() + "</scannerID>" +
+            string inXml = "<inArgs>" + "<scannerID>" + scannerId.ToString() + "</scannerID>" +
                              "<cmdArgs>" + "<arg-string>" + dslString + "</arg-string>" + "<arg-bool>" + "TRUE" + "</arg-bool>" + "<arg-bool>" + "TRUE" + "</arg-bool>" + "</cmdArgs>" + "</inArgs>";
-            _cCoreScanner.ExecCommand(SNAPI_ID, ref inXML2, out outXml, out status);
+            _cCoreScanner.ExecCommand(SNAPI_ID, ref inXml, out outXml, out status);
             
         }
 

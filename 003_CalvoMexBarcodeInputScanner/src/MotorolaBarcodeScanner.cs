@@ -29,8 +29,7 @@ namespace CalvoMex.BarcodeInput.Scanner
             _scannerId = scannerInfo.ScannerId;
             SerialNumber = scannerInfo.SerialNumber;
             // The handler is attached to the shared instance until Disconnect detaches it.
-            var scanner = Manager.Scanners;
-            scanner.WhenBarcodeScanned += WhenBarcodeScanned;
+            Manager.Scanners.WhenBarcodeScanned += WhenBarcodeScanned;
         }
 
         /// <summary>

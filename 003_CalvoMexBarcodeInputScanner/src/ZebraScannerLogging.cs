@@ -23,10 +23,10 @@ namespace CalvoMex.BarcodeInput.Scanner
 
             // Each entry starts with a blank line, then the timestamp, type and assembly version,
             // then the message.
-            var builder = Environment.NewLine + string.Format("@{0}", DateTime.Now) + string.Format(" - {0} v{1} ", type, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version) + message + Environment.NewLine;
+            var logEntry = Environment.NewLine + string.Format("@{0}", DateTime.Now) + string.Format(" - {0} v{1} ", type, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version) + message + Environment.NewLine;
             if (ex != null)
             {
-                builder += " - Exception Info: " + ex + Environment.NewLine 
+                logEntry += " - Exception Info: " + ex + Environment.NewLine 
                     + "Inner Exception: " + (ex?.InnerException?.ToString() ?? "NULL") + Environment.NewLine;
             }
 
@@ -36,7 +36,7 @@ namespace CalvoMex.BarcodeInput.Scanner
                 try
                 {
                     // Write logs to Console for easier debugging
-                    Console.WriteLine(builder);
+                    Console.WriteLine(logEntry);
                     // AppendAllText already creates missing files, so these checks only decide the
                     // order of operations.
                     if (!File.Exists(loggingPath))
@@ -47,7 +47,7 @@ namespace CalvoMex.BarcodeInput.Scanner
 
                     if (File.Exists(loggingPath))
                     {
-                        File.AppendAllText(loggingPath, builder);
+                        File.AppendAllText(loggingPath, logEntry);
                     }
                 }
                 catch (Exception)

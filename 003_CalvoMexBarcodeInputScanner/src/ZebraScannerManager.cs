@@ -50,8 +50,8 @@ namespace CalvoMex.BarcodeInput.Scanner
                 scannerTypes[0] = (short) scannerType; // Allow barcode scanners to be opened
                 short numberOfScannerTypes = 1;
                 int status;
-                // Application handle 0, with exactly one scanner type per Open call.
-                this._cCoreScannerClass.Open(0, scannerTypes, numberOfScannerTypes, out status);
+                // Exactly one scanner type per Open call.
+                this._cCoreScannerClass.Open(Application.Handle.ToValue(), scannerTypes, numberOfScannerTypes, out status);
 
                 // Status is narrowed to short before mapping. Only Success returns true, and a
                 // locked API counts as failure.
@@ -139,19 +139,19 @@ namespace CalvoMex.BarcodeInput.Scanner
                 {
 
                     short[] scannerTypes = new short[1];
-                    scannerTypes[0] = 1; // Allow barcode scanners to be opened
+                    scannerTypes[0] = (short) ScannerTypes.All; // Allow barcode scanners to be opened
                     short numberOfScannerTypes = 1;
                     int status = 0;
-                    this._cCoreScannerClass.Open(0, scannerTypes, numberOfScannerTypes, out status);
+                    this._cCoreScannerClass.Open(Application.Handle.ToValue(), scannerTypes, numberOfScannerTypes, out status);
                     string outXMLString;
-                    int status2;
-                    int SNAPI_ID = 2019;
-                    string inXML2 = "<inArgs>" + "<scannerID>" + scanners[i].ScannerId + "</scannerID>" +
+                    int rebootStatus;
+                    int rebootScannerOpcode = 2019;
+                    string inXml = "<inArgs>" + "<scannerID>" + scanners[i].ScannerId + "</scannerID>" +
                                     "<cmdArgs>" + "<arg-string>" + dslString + "</arg-string>" + "<arg-bool>" + "TRUE" +
                                     "</arg-bool>" + "<arg-bool>" + "TRUE" + "</arg-bool>" + "</cmdArgs>" + "</inArgs>";
                     // Neither status from this loop is checked. The only output is the raw
                     // response on the console.
-                    this._cCoreScannerClass.ExecCommand(SNAPI_ID, ref inXML2, out outXMLString, out status2);
+                    this._cCoreScannerClass.ExecCommand(rebootScannerOpcode, ref inXml, out outXMLString, out rebootStatus);
                     Console.WriteLine(outXMLString);
                 }
                 catch (Exception e)
@@ -196,9 +196,7 @@ namespace CalvoMex.BarcodeInput.Scanner
                 var barCodeDataString = xDoc.Descendants("arg-xml").Descendants("scandata").Elements()
                     .Where(e => e.Name == "datalabel")
                     .Select(e => e.Value).FirstOrDefault();
-                var hexcode = "";
-
-                hexcode = barCodeDataString.Replace("0x", "");
+                var hexcode = barCodeDataString.Replace("0x", "");
                 var scannerScanningId = xDoc.Descendants("scannerID").FirstOrDefault()?.Value;
                 Console.WriteLine(scannerScanningId);
                 // Calls GetScanners, and therefore COM, on every scan. A scanner id with no match
