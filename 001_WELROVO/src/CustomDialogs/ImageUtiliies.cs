@@ -25,7 +25,7 @@ namespace WELROVO.CustomDialogs
             var bitmap = new WriteableBitmap(srcDims.Width, srcDims.Height, 96, 96, PixelFormats.Indexed8, BitmapPalettes.Gray256);
             try
             {
-                MoveMemory(bitmap.BackBuffer, src, Convert.ToInt32((bitmap.PixelWidth * bitmap.PixelHeight * ((PixelFormats.Indexed8.BitsPerPixel)/8))));
+                MoveMemory(bitmap.BackBuffer, src, bitmap.PixelWidth * bitmap.PixelHeight * (PixelFormats.Indexed8.BitsPerPixel / 8));
             }
             catch(Exception exp)
             {
@@ -59,7 +59,7 @@ namespace WELROVO.CustomDialogs
                     for (var x = 0; x < w; x++)
                     {
                         byte* cur = buf + locTmp;
-                        *cur = (Convert.ToInt32((*cur).ToString("X"), 16) > threshold) ? (byte)255 : (byte)0;
+                        *cur = *cur > threshold ? (byte)255 : (byte)0;
                         locTmp += bpp;
                     }
                     loc += stride;

@@ -196,8 +196,8 @@ namespace WELROVO.CustomDialogs
                     // is offered that name instead.
                     if (FileStructure.IsValidFolderName(input))
                     {
-                        var sessionDirInfo = new DirectoryInfo(FileStructure.TempPath);
-                        var dirInfo = sessionDirInfo.CreateSubdirectory(input);
+                        var tempDirInfo = new DirectoryInfo(FileStructure.TempPath);
+                        var dirInfo = tempDirInfo.CreateSubdirectory(input);
                         if (input != dirInfo.Name)
                         {
                             if (DXMessageBox.Show("Invalid session name. Change it to \"" + dirInfo.Name + "\"?", "Error", MessageBoxButton.OKCancel,

@@ -87,16 +87,15 @@ namespace WELROVO.Data
                 RenderTargetBitmap renditionBitmap = new RenderTargetBitmap(Image.PixelWidth, Image.PixelHeight, 96.0, 96.0, PixelFormats.Pbgra32);
                 renditionBitmap.Render(dv);
 
-                BitmapSource x = renditionBitmap;
                 // Each row is width times whole bytes per pixel, rounded up. For Pbgra32 at 800
                 // pixels wide, that is 800 * 4 = 3200 bytes.
-                int bytesInStep = x.PixelWidth * ((x.Format.BitsPerPixel + 7) / 8);
-                byte[] binaryData = new byte[bytesInStep * x.PixelHeight];
-                x.CopyPixels(binaryData, bytesInStep, 0);
+                int bytesInStep = renditionBitmap.PixelWidth * ((renditionBitmap.Format.BitsPerPixel + 7) / 8);
+                byte[] binaryData = new byte[bytesInStep * renditionBitmap.PixelHeight];
+                renditionBitmap.CopyPixels(binaryData, bytesInStep, 0);
                 // The pixels are copied into a new WriteableBitmap because
                 // ImageIO.RotateAndSaveImage takes that type.
-                var rot = new WriteableBitmap(x.PixelWidth, x.PixelHeight, x.DpiX, x.DpiY, x.Format, null);
-                rot.WritePixels(new Int32Rect(0, 0, x.PixelWidth, x.PixelHeight), binaryData, bytesInStep, 0);
+                var rot = new WriteableBitmap(renditionBitmap.PixelWidth, renditionBitmap.PixelHeight, renditionBitmap.DpiX, renditionBitmap.DpiY, renditionBitmap.Format, null);
+                rot.WritePixels(new Int32Rect(0, 0, renditionBitmap.PixelWidth, renditionBitmap.PixelHeight), binaryData, bytesInStep, 0);
 
                 // Each call overwrites cycle.bmp on the desktop, and passes a rotation of 0
                 // because any rotation has already been applied.

@@ -146,8 +146,8 @@ namespace WELROVO.Models
                             bmi.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
                             Imported = false;
                             bmi.CacheOption = BitmapCacheOption.OnLoad;
-                            FileStream flsteam = new FileStream(ImagePath, FileMode.Open, FileAccess.Read);
-                            flsteam.Close();
+                            FileStream fileStream = new FileStream(ImagePath, FileMode.Open, FileAccess.Read);
+                            fileStream.Close();
                         }
                         bmi.UriSource = new Uri(ImagePath);
                         bmi.EndInit();
@@ -181,13 +181,13 @@ namespace WELROVO.Models
 
             reader.ReadToFollowing("Samples");
 
-            int locCount = (int)FileStructure.GetAttributeSafe(reader, "count", typeof(int));
+            int sampleCount = (int)FileStructure.GetAttributeSafe(reader, "count", typeof(int));
             Samples = new List<Sample>();
-            for (int i = 0; i < locCount; i++)
+            for (int i = 0; i < sampleCount; i++)
             {
-                Sample loc = new Sample(this);
-                loc.ReadXml(reader);              
-                Samples.Add(loc);
+                Sample sample = new Sample(this);
+                sample.ReadXml(reader);              
+                Samples.Add(sample);
             }
         }
 

@@ -289,18 +289,18 @@ namespace WELROVO.Models
                 Logger.Log("SaveSessionData", LogType.Error, ex);
                 // In the catch block, backups always use the number 1 and overwrite the previous
                 // fallback copy.
-                int num = 1;
+                int backupNumber = 1;
                 path = Path.Combine(FileStructure.BaseSessionsPath, Name, Name + ".xml");
                 if (File.Exists(path))
                 {
-                    string str6 = Path.Combine(FileStructure.BaseSessionsPath, Name, "BackupXml", num + "_" + Name + ".xml");
-                    File.Copy(path, str6, true);
+                    string sessionBackup = Path.Combine(FileStructure.BaseSessionsPath, Name, "BackupXml", backupNumber + "_" + Name + ".xml");
+                    File.Copy(path, sessionBackup, true);
                 }
                 path = Path.Combine(FileStructure.BaseSessionsPath, Name, "BackupXml", "SVM_" + Name + ".xml");
                 if (File.Exists(path))
                 {
-                    string str = Path.Combine(FileStructure.BaseSessionsPath,Name,"BackupXml", num + "_SVM_" + Name + ".xml");
-                    File.Copy(path, str, true);
+                    string svmBackup = Path.Combine(FileStructure.BaseSessionsPath,Name,"BackupXml", backupNumber + "_SVM_" + Name + ".xml");
+                    File.Copy(path, svmBackup, true);
                 }
             }
         }

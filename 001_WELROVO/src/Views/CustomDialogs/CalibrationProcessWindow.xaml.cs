@@ -74,7 +74,7 @@ namespace WELROVO.Views.CustomDialogs
             }
             else
             {
-                var result = DevExpress.Xpf.Core.DXMessageBox.Show("Problems applying calibration", "Calibration Process", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                DevExpress.Xpf.Core.DXMessageBox.Show("Problems applying calibration", "Calibration Process", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
 

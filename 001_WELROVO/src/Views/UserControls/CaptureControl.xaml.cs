@@ -120,7 +120,7 @@ namespace WELROVO.Views.UserControls
             {
                 ToggleLoading(true);
 
-                var result = await ((CaptureViewModel)DataContext).ProcessMeasurement();
+                var result = await captureVM.ProcessMeasurement();
 
                 switch (result)
                 {
@@ -143,8 +143,8 @@ namespace WELROVO.Views.UserControls
                     // confirms it. After clearing, the new measurement is not repeated
                     // automatically.
                     case AnalyzeCode.CycleAlreadyTaken:
-                        if (((CaptureViewModel)DataContext).ClearCycleConfirmation())
-                            ((CaptureViewModel)DataContext).ClearCurrentCycle();
+                        if (captureVM.ClearCycleConfirmation())
+                            captureVM.ClearCurrentCycle();
                         break;
                     case AnalyzeCode.CalibrationCreated:
                         // Calibration and verification outcomes send the operator back to the
@@ -188,7 +188,7 @@ namespace WELROVO.Views.UserControls
                 // Switching to the confirmation view happens only after a plain success outside
                 // calibration. Every other code leaves the capture view in place, and the loading
                 // state is still cleared below.
-                if (result == AnalyzeCode.Success && !((CaptureViewModel)DataContext).IsCalibrating)
+                if (result == AnalyzeCode.Success && !captureVM.IsCalibrating)
                 {
                     ToggleCaptureState(false);
                     // Every found target starts selected, so Accept keeps all of them unless the
@@ -252,7 +252,7 @@ namespace WELROVO.Views.UserControls
         {
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
-                ((CaptureViewModel)DataContext).LoadPreviewImage();
+                captureVM.LoadPreviewImage();
                 previewSlaveImage.Visibility = Visibility.Visible;
                 previewMasterImage.Visibility = Visibility.Visible;
             }
@@ -275,11 +275,11 @@ namespace WELROVO.Views.UserControls
                     // The Snapshots folder is created under the session and location before
                     // saving, because the save does not create it. Any failure shows one generic
                     // message, and loading is cleared either way.
-                    if (!Directory.Exists(Path.Combine(FileStructure.BaseSessionsPath, ((CaptureViewModel)DataContext).CurrentCycle.Location.Session.Name, ((CaptureViewModel)DataContext).CurrentCycle.Location.Name, "Snapshots")))
+                    if (!Directory.Exists(Path.Combine(FileStructure.BaseSessionsPath, captureVM.CurrentCycle.Location.Session.Name, captureVM.CurrentCycle.Location.Name, "Snapshots")))
                     {
-                        Directory.CreateDirectory(Path.Combine(FileStructure.BaseSessionsPath, ((CaptureViewModel)DataContext).CurrentCycle.Location.Session.Name, ((CaptureViewModel)DataContext).CurrentCycle.Location.Name, "Snapshots"));
+                        Directory.CreateDirectory(Path.Combine(FileStructure.BaseSessionsPath, captureVM.CurrentCycle.Location.Session.Name, captureVM.CurrentCycle.Location.Name, "Snapshots"));
                     }
-                    ImageIO.SaveSnapshot(((CaptureViewModel)DataContext).CurrentCycle.SnapshotPath, image);
+                    ImageIO.SaveSnapshot(captureVM.CurrentCycle.SnapshotPath, image);
                     Storyboard fade = FindResource("SnapshotStoryBoard") as Storyboard;
                     CaptureGridMessage.Text = ", New snap shot saved!";
                     fade?.Begin();
@@ -326,7 +326,7 @@ namespace WELROVO.Views.UserControls
         {
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
-                ((CaptureViewModel)DataContext).ScrollEvent(Scroll.Up);
+                captureVM.ScrollEvent(Scroll.Up);
             }
         }
 
@@ -334,7 +334,7 @@ namespace WELROVO.Views.UserControls
         {
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
-                ((CaptureViewModel)DataContext).ScrollEvent(Scroll.Down);
+                captureVM.ScrollEvent(Scroll.Down);
             }
         }
         private void IncreaseExposureButton_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -362,7 +362,7 @@ namespace WELROVO.Views.UserControls
                 if ((captureVM.ExposureDisplayValue > 0))
                 {
                     captureVM.ExposureDisplayValue = captureVM.ExposureDisplayValue - 1;
-                    ((CaptureViewModel)DataContext).ChangeExposure(captureVM.ExposureDisplayValue);
+                    captureVM.ChangeExposure(captureVM.ExposureDisplayValue);
                     Settings.Default.Exposure = captureVM.ExposureDisplayValue;
                     Settings.Default.Save();
                 }
@@ -375,7 +375,7 @@ namespace WELROVO.Views.UserControls
             if (DataContext == null || DataContext.GetType() != typeof(CaptureViewModel)) return;
             // The view model flag is flipped first, and the camera is then set to match it.
             captureVM.LedStatusCaptureVM = !captureVM.LedStatusCaptureVM;
-            ((CaptureViewModel)DataContext).Camera.SetLed(captureVM.LedStatusCaptureVM);
+            captureVM.Camera.SetLed(captureVM.LedStatusCaptureVM);
         }
 
         private void galleryButton_Click(object sender, RoutedEventArgs e)
@@ -491,14 +491,14 @@ namespace WELROVO.Views.UserControls
                     // is dropped if its position appears in MissingTargetNumbers, so the view
                     // model receives only the selected rows that were actually found. With no
                     // missing list, every selected row is kept.
-                    if (((CaptureViewModel)DataContext).MissingTargetNumbers == null || !((CaptureViewModel) DataContext).MissingTargetNumbers.Contains(index))
+                    if (captureVM.MissingTargetNumbers == null || !captureVM.MissingTargetNumbers.Contains(index))
                     {
                         targets.Add(index);
                     }
                 }
                     
                 
-                await ((CaptureViewModel)DataContext).AcceptMeasurement(targets);
+                await captureVM.AcceptMeasurement(targets);
                 ToggleCaptureState(true);
             }
             Application.Current.Dispatcher.Invoke(() =>
@@ -514,7 +514,7 @@ namespace WELROVO.Views.UserControls
                     if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
                     {
                         
-                        ((CaptureViewModel) DataContext).ScrollEvent(Scroll.ToTop);
+                        captureVM.ScrollEvent(Scroll.ToTop);
                         // This takes the first location name, so the session must have at least
                         // one location by the time the gallery is shown.
                         captureVM.CurrentLocationName = captureVM.CurrentSession.LocationNames[0];
@@ -536,14 +536,14 @@ namespace WELROVO.Views.UserControls
             {
                 // Declining the measurement discards it and returns to capture. A short fading
                 // message confirms the retake.
-                await ((CaptureViewModel)DataContext).DeclineMeasurementAsync();
+                await captureVM.DeclineMeasurementAsync();
             }
             ToggleLoading(false);
             ToggleCaptureState(true);
             takeDebugImageButtonImage.Source = new BitmapImage(new Uri("/Resources/CaptureView/Save-Raw-Images-White.png", UriKind.Relative));
-            Storyboard fade2 = FindResource("SnapshotStoryBoard") as Storyboard;
+            Storyboard fade = FindResource("SnapshotStoryBoard") as Storyboard;
             CaptureGridMessage.Text = ", Retake measurement!";
-            fade2?.Begin();
+            fade?.Begin();
         }
 
         private async void reprocessMeasureButton_Click(object sender, RoutedEventArgs e)
@@ -554,7 +554,7 @@ namespace WELROVO.Views.UserControls
             ToggleCaptureState(true);
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
-                await ((CaptureViewModel)DataContext).ReprocessMeasurementAsync();
+                await captureVM.ReprocessMeasurementAsync();
             }
             ToggleCaptureState(false);
             confirmationListview.SelectAll();
@@ -567,7 +567,7 @@ namespace WELROVO.Views.UserControls
             ToggleLoading(true);
             if (DataContext?.GetType() == typeof(CaptureViewModel))
             {
-                ((CaptureViewModel)DataContext).TakeDebugImage();
+                captureVM.TakeDebugImage();
             }
             ToggleLoading(false);
             e.Handled = true;
@@ -578,18 +578,18 @@ namespace WELROVO.Views.UserControls
         {
             // Buttons inside the row template reach their item through the templated parent, so
             // this depends on the list's item template.
-            var targetListItem = ((Button)sender).TemplatedParent as ContentPresenter;
+            var presenter = ((Button)sender).TemplatedParent as ContentPresenter;
 
-            var item = targetListItem.Content as TargetListItem;
+            var item = presenter.Content as TargetListItem;
 
             EditFlushNameButtonTask(item);
         }
 
         private void autoButton_Click(object sender, RoutedEventArgs e)
         {
-            var targetListItem = ((Button)sender).TemplatedParent as ContentPresenter;
+            var presenter = ((Button)sender).TemplatedParent as ContentPresenter;
 
-            var item = targetListItem.Content as TargetListItem;
+            var item = presenter.Content as TargetListItem;
 
             try
             {
@@ -617,7 +617,7 @@ namespace WELROVO.Views.UserControls
 
             if (DataContext != null && DataContext.GetType() == typeof(CaptureViewModel))
             {
-                ((CaptureViewModel)DataContext).EditGapFlushTargetNumber = targetListItem.Index + 1;
+                captureVM.EditGapFlushTargetNumber = targetListItem.Index + 1;
             }
             gapFlushWindow.ShowDialog();
             if (gapFlushWindow.FinishedEditing)
@@ -656,19 +656,19 @@ namespace WELROVO.Views.UserControls
                 var indices = new List<int>();
                 confirmationListview.SelectedItems.OfType<object>().ToList().ForEach(x => indices.Add(confirmationListview.Items.IndexOf(x)));
 
-                if (!((CaptureViewModel)DataContext).ImportingMode)
+                if (!captureVM.ImportingMode)
                 {
-                    ((CaptureViewModel)DataContext).UpdateConfirmationMeasurementsList(indices, captureVM.LastMeasurement.Targets.ToList(), 180);
+                    captureVM.UpdateConfirmationMeasurementsList(indices, captureVM.LastMeasurement.Targets.ToList(), 180);
                 }
                 else
                 {
-                    ((CaptureViewModel)DataContext).UpdateConfirmationMeasurementsList(indices, captureVM.References, 0);
+                    captureVM.UpdateConfirmationMeasurementsList(indices, captureVM.References, 0);
                 }
 
                 // For reference cycles, the count shown in the header follows the number of
                 // selected rows.
-                if (((CaptureViewModel)DataContext).CurrentCycle.IsReference)
-                    ((CaptureViewModel)DataContext).Targets2Value = confirmationListview.SelectedItems.Count;
+                if (captureVM.CurrentCycle.IsReference)
+                    captureVM.Targets2Value = confirmationListview.SelectedItems.Count;
             }
         }
     }
